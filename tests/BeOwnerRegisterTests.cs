@@ -1,0 +1,34 @@
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BeOwner.Tests
+{
+    public class BeOwnerRegisterTests
+    {
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        [Fact]
+        public void DialogOpensWithItsKeyBoxButtonImageAndIcon()
+        {
+            using (BeOwnerRegister dialog = new BeOwnerRegister())
+            {
+                dialog.Show();
+                Application.DoEvents();
+                Assert.True(dialog.Visible);
+                Assert.Equal("BeOwner Registration", dialog.Text);
+                Assert.Contains(Field<TextBox>(dialog, "ktext"), dialog.Controls.Cast<Control>());
+                Assert.Equal("Register", Field<Button>(dialog, "button1").Text);
+                Assert.Equal(new Size(1, 1), Field<PictureBox>(dialog, "pictureBox1").Image.Size);
+                Assert.Equal(new Size(16, 16), dialog.Icon.Size);
+            }
+        }
+    }
+}
