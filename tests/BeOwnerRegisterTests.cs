@@ -1,4 +1,6 @@
+using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -28,6 +30,18 @@ namespace BeOwner.Tests
                 Assert.Equal("Register", Field<Button>(dialog, "button1").Text);
                 Assert.Equal(new Size(1, 1), Field<PictureBox>(dialog, "pictureBox1").Image.Size);
                 Assert.Equal(new Size(16, 16), dialog.Icon.Size);
+            }
+        }
+
+        [Fact]
+        public void GetHDDSerialGivesTheFirstDiskSerialInSysBlock()
+        {
+            string expected = Directory.GetDirectories("/sys/block").OrderBy(d => d, StringComparer.Ordinal)
+                .SelectMany(d => new[] { d + "/serial", d + "/device/serial" }.Where(File.Exists).Take(1))
+                .Select(f => File.ReadAllText(f).Trim()).FirstOrDefault(s => s != "") ?? "";
+            using (BeOwnerRegister dialog = new BeOwnerRegister())
+            {
+                Assert.Equal(expected, dialog.GetHDDSerial());
             }
         }
     }
