@@ -53,8 +53,7 @@ namespace BeOwner
             this.label1.Name = "label1";
             this.label1.Size = new Size(391, 13);
             this.label1.TabIndex = 2;
-            this.label1.Text = "Please enter your registration Key below. To buy a key please visit licensing.example" +
-                             "";
+            this.label1.Text = "Please enter your registration Key below. To buy a key please visit licensing.example";
             this.pictureBox1.Image = (Image)componentResourceManager.GetObject("pictureBox1.Image");
             this.pictureBox1.Location = new Point(368, -1);
             this.pictureBox1.Name = "pictureBox1";
